@@ -39,6 +39,28 @@ namespace Intel.AntiTheft.DiscoveryApp.Installer.IEC.Properties
             }
         }
 
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("ATDiscoveryApp")]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        public string IUMTemplateFileName
+        {
+            get
+            {
+                return ((string)(this["IUMTemplateFileName"]));
+            }
+        }
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("ATDiscoveryAppRegistration")]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        public string IUMRegistrationFileName
+        {
+            get
+            {
+                return ((string)(this["IUMRegistrationFileName"]));
+            }
+        }
+
         public static Settings Default
         {
             get

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Intel.AntiTheft.DiscoveryApp.Uninstaller.IEC.Properties;
+using Intel.AntiTheft.DiscoveryApp.Installer.IEC.Properties;
 
 namespace Intel.AntiTheft.DiscoveryApp.Uninstaller.IEC
 {
