@@ -129,9 +129,6 @@ namespace Intel.AntiTheft.DiscoveryApp
 
                     // Launch installation profile
                     cSoftwareProfile.Provider.InstallATServiceSoftware(bw, results);
-
-                    // Set error result
-                    results.Error = false;
                 }
             }
 

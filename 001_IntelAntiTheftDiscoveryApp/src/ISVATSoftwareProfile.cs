@@ -172,7 +172,7 @@ namespace Intel.AntiTheft.DiscoveryApp
             {
                 try
                 {
-                    string strKeyValue = Registry.LocalMachine.GetValue(Path.Combine(RegistryPath, RegistryKey), string.Empty).ToString();
+                    string strKeyValue = (Registry.LocalMachine.OpenSubKey(RegistryPath)?.GetValue(RegistryKey, string.Empty) ?? string.Empty).ToString();
 
                     if (String.IsNullOrEmpty(strKeyValue))
                     {

@@ -121,7 +121,7 @@ namespace Intel.AntiTheft.DiscoveryApp
 
             try
             {
-                strRegistryKeyValue = Registry.LocalMachine.GetValue(Path.Combine(strRegistryPath, strRegistryKey), string.Empty).ToString();
+                strRegistryKeyValue = (Registry.LocalMachine.OpenSubKey(strRegistryPath)?.GetValue(strRegistryKey, string.Empty) ?? string.Empty).ToString();
 
                 // try and read as 64bit also
                 // we need this if we are avoiding reflection calls on a 64 bit system

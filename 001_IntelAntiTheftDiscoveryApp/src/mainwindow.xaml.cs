@@ -64,6 +64,10 @@ namespace Intel.AntiTheft.DiscoveryApp
 			// The checking view is shown before the OS and system checks start, so the spinner is
 			// up while they run. The OS check decides whether the system check runs at all.
 			ShowCheckingView();
+			if (ExternalSettingsManager.SharedInstance.StartMinimized())
+			{
+				MinimizeWindow();
+			}
 			if (WorkflowManager.SharedInstance.CheckOSCompatibility())
 			{
 				WorkflowManager.SharedInstance.RunSystemCheck();
