@@ -5,7 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Intel.AntiTheft.DiscoveryApp;
 using Xunit;
 using AppSettings = Intel.AntiTheft.DiscoveryApp.Properties.Settings;
@@ -129,16 +129,17 @@ namespace SeltaTec.Tests
             var listener = new HttpListener();
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             listener.Start();
-            Task<string> posted = Task.Run(() =>
+            string posted = null;
+            var service = new Thread(() =>
             {
                 HttpListenerContext context = listener.GetContext();
-                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                posted = new StreamReader(context.Request.InputStream).ReadToEnd();
                 byte[] response = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><LogApplicationRunResponse xmlns=\"https://discover-at.example/Services/\" /></soap:Body></soap:Envelope>");
                 context.Response.ContentType = "text/xml; charset=utf-8";
                 context.Response.OutputStream.Write(response, 0, response.Length);
                 context.Response.Close();
-                return body;
             });
+            service.Start();
             object uriLoggerService = AppSettings.Default["UriLoggerService"];
             DiscoverySettings.Use("SubmitMetrics", "true");
             string marker = Guid.NewGuid().ToString();
@@ -148,7 +149,7 @@ namespace SeltaTec.Tests
                 LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.OSVersion, marker);
                 LoggingProvider.SharedInstance.EndLogging();
 
-                Assert.True(posted.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(service.Join(TimeSpan.FromSeconds(10)));
             }
             finally
             {
@@ -156,7 +157,7 @@ namespace SeltaTec.Tests
                 listener.Close();
             }
 
-            Assert.Contains("<LogEntry><Type>OSVersion</Type><Value>" + marker + "</Value>", posted.Result);
+            Assert.Contains("<LogEntry><Type>OSVersion</Type><Value>" + marker + "</Value>", posted);
             string log = LoggingProvider.SharedInstance.LogToString();
             Assert.DoesNotContain(" - Error : ", log.Substring(log.IndexOf(marker)));
         }
