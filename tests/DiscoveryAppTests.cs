@@ -20,6 +20,20 @@ namespace SeltaTec.Tests
             Assert.True(ExternalSettingsManager.SharedInstance.SubmitMetrics());
             Assert.Contains("Error : String was not recognized as a valid Boolean.", LoggingProvider.SharedInstance.LogToString());
         }
+
+        [Fact]
+        public void BothProgramsReadTheShippedConfigSettingsFile()
+        {
+            var document = new System.Xml.XmlDocument();
+            document.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.settings"));
+            document.SelectSingleNode("//Setting[@Name='ApplicationIsInstalled']").InnerText = "true";
+            document.SelectSingleNode("//Setting[@Name='EnableNotifications']").InnerText = "false";
+            DiscoverySettings.Use(document);
+            NotifierSettings.Use(document);
+
+            Assert.True(ExternalSettingsManager.SharedInstance.ApplicationIsInstalled());
+            Assert.False(Intel.AntiTheft.DiscoveryApp.Notifier.IEC.ExternalSettingsManager.SharedInstance.EnableNotifications());
+        }
     }
 
     public class RunLogTests

@@ -9,7 +9,12 @@ namespace SeltaTec.Tests
     {
         public static void Use(params string[] nameValuePairs)
         {
-            _xmlDocumentExternalConfig = ConfigSettings.Document(nameValuePairs);
+            Use(ConfigSettings.Document(nameValuePairs));
+        }
+
+        public static void Use(System.Xml.XmlDocument document)
+        {
+            _xmlDocumentExternalConfig = document;
         }
     }
 

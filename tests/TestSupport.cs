@@ -33,7 +33,12 @@ namespace SeltaTec.Tests
     {
         public static void Use(params string[] nameValuePairs)
         {
-            _xmlDocumentExternalConfig = ConfigSettings.Document(nameValuePairs);
+            Use(ConfigSettings.Document(nameValuePairs));
+        }
+
+        public static void Use(XmlDocument document)
+        {
+            _xmlDocumentExternalConfig = document;
         }
     }
 
