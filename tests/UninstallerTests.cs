@@ -9,13 +9,18 @@ namespace SeltaTec.Tests
     [Collection("ATD key")]
     public class UninstallerTests
     {
-        [Fact]
-        public void UninstallRegistrySettingsRemovesTheProtocolKeyDetectionKeyAndRunValue()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void UninstallRegistrySettingsRemovesTheProtocolKeyDetectionKeyAndRunValue(bool detectionKeyPresent)
         {
             using (var keys = new TestKeys())
             {
                 keys.Create(Registry.ClassesRoot, @"intelat\shell\open\command");
-                keys.Create(AtdKeyFixture.LocalMachine64, @"SOFTWARE\Intel\IEC\Detect\AT").SetValue("Notification", 1);
+                if (detectionKeyPresent)
+                {
+                    keys.Create(AtdKeyFixture.LocalMachine64, @"SOFTWARE\Intel\IEC\Detect\AT").SetValue("Notification", 1);
+                }
                 RegistryKey run = keys.Create(AtdKeyFixture.LocalMachine64, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
                 run.SetValue("IntelAntiTheftDiscoveryAppIECNotifier", "SeltaTecIECNotifier.exe");
                 run.SetValue("Other", "other.exe");
@@ -23,7 +28,7 @@ namespace SeltaTec.Tests
                 RegistryProvider.UninstallRegistrySettings();
 
                 Assert.Null(Registry.ClassesRoot.OpenSubKey("intelat"));
-                Assert.NotNull(AtdKeyFixture.LocalMachine64.OpenSubKey(@"SOFTWARE\Intel\IEC\Detect"));
+                Assert.Equal(detectionKeyPresent, AtdKeyFixture.LocalMachine64.OpenSubKey(@"SOFTWARE\Intel\IEC\Detect") != null);
                 Assert.Null(AtdKeyFixture.LocalMachine64.OpenSubKey(@"SOFTWARE\Intel\IEC\Detect\AT"));
                 Assert.Equal(new[] { "Other" }, run.GetValueNames());
             }

@@ -53,13 +53,13 @@ namespace Intel.AntiTheft.DiscoveryApp.Uninstaller.IEC
             try
             {
                 // File.Delete does not throw when the file is absent, but throws if the folder
-                // itself is missing.
-                File.Delete(registrationFilePath);
-                // Directory.Delete without recursion throws if other files remain, which skips the
-                // template deletion below.
-                Directory.Delete(IUMRegistrationPath);
-
+                // itself is missing. The template goes first, so a missing or non-empty
+                // registration folder below does not leave it behind.
                 File.Delete(templateFilePath);
+
+                File.Delete(registrationFilePath);
+                // Directory.Delete without recursion throws if other files remain.
+                Directory.Delete(IUMRegistrationPath);
 
             }
             catch (Exception)
