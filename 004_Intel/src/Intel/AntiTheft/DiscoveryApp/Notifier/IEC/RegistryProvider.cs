@@ -25,13 +25,18 @@ namespace Intel.AntiTheft.DiscoveryApp.Notifier.IEC
             string strValue = string.Empty;
             try
             {
-                // The key chain is reopened read-only on every read. A missing key or value throws
-                // NullReferenceException, which is logged, and the result is an empty string.
+                // The key chain is reopened read-only on every read and closed after it. A missing
+                // key or value throws NullReferenceException, which is logged, and the result is an
+                // empty string.
                 RegistryKey rkRegistryRoot = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 RegistryKey rkSoftware = rkRegistryRoot.OpenSubKey("SOFTWARE", false);
                 RegistryKey rkIntel = rkSoftware.OpenSubKey("Intel", false);
                 RegistryKey rkATD = rkIntel.OpenSubKey("ATD", false);
                 strValue = rkATD.GetValue(strRegistryKey).ToString();
+                rkATD.Close();
+                rkIntel.Close();
+                rkSoftware.Close();
+                rkRegistryRoot.Close();
             }
             catch (Exception ex)
             {
