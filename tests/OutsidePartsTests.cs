@@ -207,6 +207,8 @@ namespace SeltaTec.Tests
             try
             {
                 InstalledInterop.Use();
+                string resolvedTarget, workingDirectory, arguments;
+                Assert.True(UnmanagedCodeWrapper.SharedInstance.ResolveShortcut(Path.Combine(linkFolder, "Service.lnk"), out resolvedTarget, out workingDirectory, out arguments));
                 using (Process process = profile.InitializeProcessFromProfile())
                 {
                     Assert.Equal(programFolder, process.StartInfo.WorkingDirectory);

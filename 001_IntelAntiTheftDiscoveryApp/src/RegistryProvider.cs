@@ -163,6 +163,7 @@ namespace Intel.AntiTheft.DiscoveryApp
                 // Execute uninstaller from cache folder
                 Process pSetup = Process.Start(psiSetup);
                 pSetup.WaitForExit();
+                pSetup.Close();
 
                 // Just attempt to clear the registry settings in case the uninstaller didn't do it
                 SharedInstance.WriteATAvailableToRegistry(false);

@@ -113,7 +113,6 @@ namespace Intel.AntiTheft.DiscoveryApp
         {
             if (hModule != IntPtr.Zero)
             {
-                FreeLibrary(hModule);
                 return FreeLibrary(hModule);
             }
 
@@ -249,7 +248,7 @@ namespace Intel.AntiTheft.DiscoveryApp
         public string GetShortPathFromLongPath(string strLongPath)
         {
             StringBuilder sbPath = new StringBuilder(MAX_PATH);
-            GetShortPathName(strLongPath, sbPath, sbPath.MaxCapacity);
+            GetShortPathName(strLongPath, sbPath, sbPath.Capacity);
 
             return sbPath.ToString();
         }
@@ -331,6 +330,7 @@ namespace Intel.AntiTheft.DiscoveryApp
                     }
 
                     LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.Informational, string.Format("Resolved shortcut {0} to {1}", strShortcutPath, strTargetPath));
+                    bResult = true;
 
                 }
             }

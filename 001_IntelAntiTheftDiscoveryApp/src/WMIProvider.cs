@@ -61,7 +61,10 @@ namespace Intel.AntiTheft.DiscoveryApp
                     // Log exception
                     LoggingProvider.SharedInstance.AddErrorLogEntry(ex);
                 }
+                obj.Dispose();
             }
+            cObjects.Dispose();
+            cSearcher.Dispose();
 
             // Return result
             return vResult;            

@@ -95,7 +95,7 @@ namespace Intel.AntiTheft.DiscoveryApp
 								string strArgLower = strArg.ToLower();
 								if (strArgLower.IndexOf("returnuri=") != -1)
 								{
-									strReturnUri = strArgLower.Substring(strArgLower.IndexOf("returnuri=") + ("returnuri=").Length);
+									strReturnUri = strArg.Substring(strArgLower.IndexOf("returnuri=") + ("returnuri=").Length);
 								}
 							}
 						}

@@ -50,16 +50,22 @@ namespace Intel.AntiTheft.DiscoveryApp
 			}
 		}
 
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
             // The header image depends on whether the application is installed, the same test the
             // views use to choose their text.
             Bitmap imageBitmap = ExternalSettingsManager.SharedInstance.ApplicationIsInstalled() ? Intel.AntiTheft.DiscoveryApp.Properties.Resources.IECHeader : Intel.AntiTheft.DiscoveryApp.Properties.Resources.Header;
+            IntPtr hBitmap = imageBitmap.GetHbitmap();
             HeaderImage.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                               imageBitmap.GetHbitmap(),
+                               hBitmap,
                                IntPtr.Zero,
                                Int32Rect.Empty,
                                BitmapSizeOptions.FromEmptyOptions());
+            // The image source holds its own copy, so the GDI bitmap is freed here.
+            DeleteObject(hBitmap);
 
 			// The checking view is shown before the OS and system checks start, so the spinner is
 			// up while they run. The OS check decides whether the system check runs at all.
