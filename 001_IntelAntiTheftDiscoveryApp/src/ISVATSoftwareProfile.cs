@@ -283,22 +283,22 @@ namespace Intel.AntiTheft.DiscoveryApp
                         {
                             String strPathToLink = Path.Combine(ConvertRelativePathsToAbsolute(SoftwarePath), SoftwareFileName);
                             String strTargetPath = String.Empty;
-                            String strDescription = String.Empty;
-                            String strIconPath = String.Empty;
+                            String strWorkingDirectory = String.Empty;
+                            String strArguments = String.Empty;
 
                             // The shortcut's target path decides the working folder and executable
                             // started.
                             UnmanagedCodeWrapper.SharedInstance.ResolveShortcut(
                                 strPathToLink,
                                 out strTargetPath,
-                                out strDescription,
-                                out strIconPath
+                                out strWorkingDirectory,
+                                out strArguments
                                 );
 
                             processExe = new Process();
                             processExe.StartInfo.WorkingDirectory = Path.GetDirectoryName(strTargetPath);
                             processExe.StartInfo.FileName = Path.GetFileName(strTargetPath);
-                            processExe.StartInfo.Arguments = strIconPath;
+                            processExe.StartInfo.Arguments = strArguments;
                             processExe.StartInfo.UseShellExecute = false;
                             Directory.SetCurrentDirectory(processExe.StartInfo.WorkingDirectory);
                         }

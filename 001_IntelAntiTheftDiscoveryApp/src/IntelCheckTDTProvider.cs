@@ -237,7 +237,7 @@ namespace Intel.AntiTheft.DiscoveryApp
                 fwVersion = (_FW_VERSION)Marshal.PtrToStructure(pFWVersion, typeof(_FW_VERSION));
 
                 // Determine result; CheckTDT returns 1, 2, 3, etc on sucess, 0 on failure
-                result = iStatus == 0 ? false : true;
+                result = iStatus != CHKTDT_FAILURE;
             }
             catch (Exception ex)
             {

@@ -56,13 +56,13 @@ namespace Intel.AntiTheft.DiscoveryApp
             // *** INSTALLERS ***
 
             // McAfee AT 2.1 IECInstallerQuery
-            string m_strMcATPluginDllLocation = RegistryProvider.SharedInstance.ReadRegistryValue(
+            string strMcATPluginDllLocation = RegistryProvider.SharedInstance.ReadRegistryValue(
                 @"SOFTWARE\McAfee\McAfeeAT\AppInfo",
                 "buildlocation");
 
             // The 2.1 launcher is listed only when the registry holds a build location. A missing
             // or empty value leaves the profile out instead of pointing it at a default folder.
-            if (!string.IsNullOrEmpty(m_strMcATPluginDllLocation))
+            if (!string.IsNullOrEmpty(strMcATPluginDllLocation))
             {
                 // SoftwarePath is taken as read from the registry, with no placeholders. The
                 // expression accepts only affiliate ids that contain neither 969 nor 986 anywhere,
@@ -73,7 +73,7 @@ namespace Intel.AntiTheft.DiscoveryApp
                     Version = 20,
                     SoftwareType = ISVATSoftwareProfileType.Installer,
                     SoftwareExecutionType = ISVATSoftwareProfileExecutionType.LauncherExe,
-                    SoftwarePath = m_strMcATPluginDllLocation,
+                    SoftwarePath = strMcATPluginDllLocation,
                     SoftwareFileName = "McUICnt.exe",
                     SoftwareArguments = "McATStartup.dll /home",
                     RegistryPath = @"SOFTWARE\McAfeeAntiTheft\Settings\AppInfo",

@@ -250,8 +250,8 @@ namespace Intel.AntiTheft.DiscoveryApp
             
             LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.HardwareManufacturer, WMIProvider.SharedInstance.QueryPropertyValue("Win32_ComputerSystem", "Manufacturer").ToString());
             LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.HardwareModel, WMIProvider.SharedInstance.QueryPropertyValue("Win32_ComputerSystem", "Model").ToString());
-            string strHPMIProcDescription = WMIProvider.SharedInstance.QueryPropertyValue("Win32_Processor","Description").ToString();
-            LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.HardwareProcessor, strHPMIProcDescription);
+            string strProcessorDescription = WMIProvider.SharedInstance.QueryPropertyValue("Win32_Processor","Description").ToString();
+            LoggingProvider.SharedInstance.AddLogEntry(LogEntryType.HardwareProcessor, strProcessorDescription);
 
             int iQueryResult;
             IntelCheckTDTProvider.TDT_CLIENT_VERSION wTDTClientVersion;
@@ -266,7 +266,7 @@ namespace Intel.AntiTheft.DiscoveryApp
 			{
 				// Also counts as a tablet when the processor description contains this text. Both
 				// sides are lowercased, so the match ignores case.
-				bTablet = bTablet || (strHPMIProcDescription.ToLower().IndexOf("x64 Family 6 Model 55".ToLower())!=-1);
+				bTablet = bTablet || (strProcessorDescription.ToLower().IndexOf("x64 Family 6 Model 55".ToLower())!=-1);
 			}
 					
             RegistryProvider.SharedInstance.WriteATAvailableToRegistry(bATCapable);
